@@ -840,13 +840,9 @@ namespace MsatReportBuilder
 			int len;
 
 			// HighPriority is read before any check, so a null list throws; MedPriority and
-			// LowPriority are not checked for null either. An empty high list returns the template
-			// unchanged, leaving all six markers in place, even when the medium or low lists hold
-			// entries.
+			// LowPriority are not checked for null either. An empty list fills its own two
+			// markers with empty strings and does not stop the other lists.
 			var resultCount = HighPriority.Count;
-
-			// if no results just return the original text
-			if (resultCount <= 0) return HtmlTemplate;
 
 			// first 5 tasks in first table
 			len = 5;
@@ -1624,10 +1620,7 @@ namespace MsatReportBuilder
 					}
 					else
 					{
-						// Unlike the other lookups, the fallback returns the whole text of the
-						// Message node, which joins the texts of all its children, instead of an
-						// empty string.
-						return tempXmlNode.InnerText;
+						return string.Empty;
 					}
 				}
 				else
