@@ -81,6 +81,12 @@ namespace MsatReportBuilder.Tests
 
 		private static int Rows(string Html) => Regex.Matches(Html, "<tr>").Count;
 
+		/// <summary>
+		/// The task template filled by the subcategory overload with one high priority subcategory
+		/// </summary>
+		private static string HighTasks(string SubcategoryID, string LanguageID) =>
+			new MsatReportBuilder().AddPrioritizedTaskList(Library(), TaskTemplate, List(SubcategoryID), List(), List(), LanguageID);
+
 		#endregion
 
 		#region "One test a job"
@@ -177,8 +183,7 @@ namespace MsatReportBuilder.Tests
 		[Fact]
 		public void Names_FallBackToEnglish()
 		{
-			var sHtml = new MsatReportBuilder().AddPrioritizedTaskList(Library(), TaskTemplate,
-				List("S1"), List(), List(), "fr");
+			var sHtml = HighTasks("S1", "fr");
 
 			Assert.Contains("<p>: Infrastructure</p> <p>: Perimeter</p> <p>: Pare-feu</p>", sHtml);
 			Assert.Contains("Review firewall rules.", sHtml);
@@ -199,8 +204,7 @@ namespace MsatReportBuilder.Tests
 		[Fact]
 		public void AddPrioritizedTaskList_BySubcategory_R359TakesNextAnswersRecommendation()
 		{
-			var sHtml = new MsatReportBuilder().AddPrioritizedTaskList(Library(), TaskTemplate,
-				List("S3"), List(), List(), "en");
+			var sHtml = HighTasks("S3", "en");
 
 			Assert.Contains("Test backups weekly.", sHtml);
 			Assert.DoesNotContain("See the next answer.", sHtml);
@@ -219,8 +223,7 @@ namespace MsatReportBuilder.Tests
 		[Fact]
 		public void AddPrioritizedTaskList_BySubcategory_RecTrueWithoutLanguageFallsBackToRecFalse()
 		{
-			var sHtml = new MsatReportBuilder().AddPrioritizedTaskList(Library(), TaskTemplate,
-				List("S5"), List(), List(), "en");
+			var sHtml = HighTasks("S5", "en");
 
 			Assert.Contains("<td class=\"datacell\" width=\"66%\">Plan a restore test.<p>", sHtml);
 			Assert.DoesNotContain("R5T", sHtml);
