@@ -31,11 +31,11 @@ namespace MsatReportBuilder
 		/// <summary>
 		/// Parses report HTML for subcategory markers
 		/// inserts data specific for for each subcategory marker back into the report HTML
-		/// result set dictionary parameter key is the subcategory id and value is the result
+		/// result set dictionary parameter key is the answer id and value is the result
 		/// </summary>
 		/// <param name="ReportLibrary">The XmlDocument containing the report's data</param>
 		/// <param name="HtmlTemplate">Report HTML to parse</param>
-		/// <param name="ResultSet">List of id's of subcategories that tested true and their result</param>
+		/// <param name="ResultSet">List of id's of answers that tested true and their result</param>
 		/// <param name="LanguageID">2 digit identifier for language to return data in</param>
 		/// <returns>Report HTML</returns>
 		public string AddSubcategoryTables(XmlDocument ReportLibrary, string HtmlTemplate, 
@@ -49,8 +49,8 @@ namespace MsatReportBuilder
 			string sMarkerValue;
 			string sSubcategoryName;
 			XmlNodeList xmlNodeListSubcategory;
-			string sSubcategoryID;
-			bool bSubcategoryResult;
+			string sAnswerID;
+			bool bAnswerResult;
 			string sSubcategoryHtml = "";
 
 			// validate input
@@ -95,17 +95,17 @@ namespace MsatReportBuilder
 					foreach (XmlNode nodeAnswer in xmlNodeListSubcategory)
 					{
 						// get the value from the xml document
-						sSubcategoryID = nodeAnswer.SelectSingleNode("ID").InnerText;
+						sAnswerID = nodeAnswer.SelectSingleNode("ID").InnerText;
 
 						// find out if the result set contains this key
 						// the result set from the query only includes tests that tested true
 						// there could be tests that tested false in the Answer list in the data
 						// by only including the ones from the result set we won't
 						// be incluing markup for the false tests
-						if (ResultSet.TryGetValue(sSubcategoryID, out bSubcategoryResult))
+						if (ResultSet.TryGetValue(sAnswerID, out bAnswerResult))
 						{
 							// build the markup for this row
-							string strAnswerResponseRow = BuildAnswerRow(ReportLibrary, nodeAnswer, bSubcategoryResult, sSubcategoryName, LanguageID);
+							string strAnswerResponseRow = BuildAnswerRow(ReportLibrary, nodeAnswer, bAnswerResult, sSubcategoryName, LanguageID);
 							// add it to the row result set
 							if (strAnswerResponseRow != "")
 							{
