@@ -705,9 +705,9 @@ namespace MsatReportBuilder
 			string sMarkerValue;
 
 			// query objects
-			Dictionary<string, int> dictionaryCategoryTotal = new Dictionary<string, int>();
-			Dictionary<string, double> dictionaryCategoryScore = new Dictionary<string, double>();
-			string category;
+			Dictionary<string, int> dictionaryAreaTotal = new Dictionary<string, int>();
+			Dictionary<string, double> dictionaryAreaScore = new Dictionary<string, double>();
+			string area;
 
 			int score;
 			int t;
@@ -717,17 +717,16 @@ namespace MsatReportBuilder
 			foreach (KeyValuePair<string, string> pair in ResultSet)
 			{
 				// Same averaging as FillCategoryScores, but grouped by the Area of the
-				// ScoreRelationship. The dictionary names still say category, but here they hold
-				// areas.
-				category = GetAreaBySubcategory(ReportLibrary, pair.Key);
+				// ScoreRelationship.
+				area = GetAreaBySubcategory(ReportLibrary, pair.Key);
 
-				if (category.Length > 0)
+				if (area.Length > 0)
 				{
-					// create or increment row in dictionaries for category
-					if (!dictionaryCategoryTotal.ContainsKey(category))
+					// create or increment row in dictionaries for area
+					if (!dictionaryAreaTotal.ContainsKey(area))
 					{
-						dictionaryCategoryTotal.Add(category, 0);
-						dictionaryCategoryScore.Add(category, 0);
+						dictionaryAreaTotal.Add(area, 0);
+						dictionaryAreaScore.Add(area, 0);
 					}
 
 					// get the score value for this subcategory
@@ -745,35 +744,35 @@ namespace MsatReportBuilder
 					}
 
 					// increment total
-					if (dictionaryCategoryTotal.TryGetValue(category, out t))
+					if (dictionaryAreaTotal.TryGetValue(area, out t))
 					{
-						dictionaryCategoryTotal.Remove(category);
-						dictionaryCategoryTotal.Add(category, t + 1);
+						dictionaryAreaTotal.Remove(area);
+						dictionaryAreaTotal.Add(area, t + 1);
 					}
 
 					// update score
-					if (dictionaryCategoryScore.TryGetValue(category, out s))
+					if (dictionaryAreaScore.TryGetValue(area, out s))
 					{
-						dictionaryCategoryScore.Remove(category);
-						dictionaryCategoryScore.Add(category, s + score);
+						dictionaryAreaScore.Remove(area);
+						dictionaryAreaScore.Add(area, s + score);
 					}
 
-				} // if category length > 0
+				} // if area length > 0
 
 			} // for each of the subcategories returned from the map
 
 			// only record this value after all values have been counted
-			foreach (KeyValuePair<string, int> pair in dictionaryCategoryTotal)
+			foreach (KeyValuePair<string, int> pair in dictionaryAreaTotal)
 			{
-				category = pair.Key;
-				if (dictionaryCategoryScore.TryGetValue(category, out s))
+				area = pair.Key;
+				if (dictionaryAreaScore.TryGetValue(area, out s))
 				{
 					t = pair.Value;
 
 					// take average
 					var average = s / t;
 
-					sMarker = sOpenMarker + category + sCloseMarker;
+					sMarker = sOpenMarker + area + sCloseMarker;
 					sMarkerValue = "";
 
 					// determine average score calculation
@@ -793,7 +792,7 @@ namespace MsatReportBuilder
 					HtmlTemplate = HtmlTemplate.Replace(sMarker, sMarkerValue);
 				} // if get value
 
-			} // for each in category total
+			} // for each in area total
 
 			// return the input string
 			return HtmlTemplate;
