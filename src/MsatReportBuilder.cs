@@ -587,8 +587,8 @@ namespace MsatReportBuilder
 			string category;
 
 			int score;
-			int t;
-			double s;
+			int iTotal;
+			double dScore;
 
 			// for each of the subcategories in the result set
 			foreach (KeyValuePair<string, string> pair in ResultSet)
@@ -623,19 +623,19 @@ namespace MsatReportBuilder
 					}
 
 					// increment total
-					if (dictionaryCategoryTotal.TryGetValue(category, out t))
+					if (dictionaryCategoryTotal.TryGetValue(category, out iTotal))
 					{
 						// An int in a Dictionary cannot be updated through TryGetValue, so the
 						// entry is removed and added again with the new total.
 						dictionaryCategoryTotal.Remove(category);
-						dictionaryCategoryTotal.Add(category, t + 1);
+						dictionaryCategoryTotal.Add(category, iTotal + 1);
 					}
 
 					// update score
-					if (dictionaryCategoryScore.TryGetValue(category, out s))
+					if (dictionaryCategoryScore.TryGetValue(category, out dScore))
 					{
 						dictionaryCategoryScore.Remove(category);
-						dictionaryCategoryScore.Add(category, s + score);
+						dictionaryCategoryScore.Add(category, dScore + score);
 					}
 
 				}// if category length > 0
@@ -646,12 +646,12 @@ namespace MsatReportBuilder
 			foreach (KeyValuePair<string, int> pair in dictionaryCategoryTotal)
 			{
 				category = pair.Key;
-				if (dictionaryCategoryScore.TryGetValue(category, out s))
+				if (dictionaryCategoryScore.TryGetValue(category, out dScore))
 				{
-					t = pair.Value;
+					iTotal = pair.Value;
 
 					// take average
-					var average = s / t;
+					var average = dScore / iTotal;
 
 					// Category IDs are not trimmed, unlike the subcategory keys in
 					// FillSubcategoryScores, so the marker must match the library text exactly.
@@ -710,8 +710,8 @@ namespace MsatReportBuilder
 			string area;
 
 			int score;
-			int t;
-			double s;
+			int iTotal;
+			double dScore;
 
 			// for each of the subcategories in the result set
 			foreach (KeyValuePair<string, string> pair in ResultSet)
@@ -744,17 +744,17 @@ namespace MsatReportBuilder
 					}
 
 					// increment total
-					if (dictionaryAreaTotal.TryGetValue(area, out t))
+					if (dictionaryAreaTotal.TryGetValue(area, out iTotal))
 					{
 						dictionaryAreaTotal.Remove(area);
-						dictionaryAreaTotal.Add(area, t + 1);
+						dictionaryAreaTotal.Add(area, iTotal + 1);
 					}
 
 					// update score
-					if (dictionaryAreaScore.TryGetValue(area, out s))
+					if (dictionaryAreaScore.TryGetValue(area, out dScore))
 					{
 						dictionaryAreaScore.Remove(area);
-						dictionaryAreaScore.Add(area, s + score);
+						dictionaryAreaScore.Add(area, dScore + score);
 					}
 
 				} // if area length > 0
@@ -765,12 +765,12 @@ namespace MsatReportBuilder
 			foreach (KeyValuePair<string, int> pair in dictionaryAreaTotal)
 			{
 				area = pair.Key;
-				if (dictionaryAreaScore.TryGetValue(area, out s))
+				if (dictionaryAreaScore.TryGetValue(area, out dScore))
 				{
-					t = pair.Value;
+					iTotal = pair.Value;
 
 					// take average
-					var average = s / t;
+					var average = dScore / iTotal;
 
 					sMarker = sOpenMarker + area + sCloseMarker;
 					sMarkerValue = "";
