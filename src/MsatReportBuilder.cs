@@ -526,8 +526,6 @@ namespace MsatReportBuilder
 			string sMarker;
 			string sMarkerValue;
 
-			string result;
-
 			// for each of the subcategories in the result set
 			foreach (KeyValuePair<string,string> pair in ResultSet)
 			{
@@ -555,9 +553,7 @@ namespace MsatReportBuilder
 				}
 			} // foreach keyvalue pair
 
-			result = HtmlTemplate;
-
-			return result;
+			return HtmlTemplate;
 		} // FillSubcategoryScores
 
 
@@ -677,10 +673,7 @@ namespace MsatReportBuilder
 
 			} // for each in category total
 
-
-			string result = HtmlTemplate;
-
-			return result;
+			return HtmlTemplate;
 		} // FillCategoryScores
 
 
@@ -1012,7 +1005,6 @@ namespace MsatReportBuilder
 			} // for low 5
 
 			HtmlTemplate = HtmlTemplate.Replace(sLowPriorityMarker, markupResult);
-			markupResult = "";
 
 			return HtmlTemplate;
 		} // AddPrioritizedTaskList
