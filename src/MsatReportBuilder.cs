@@ -801,9 +801,9 @@ namespace MsatReportBuilder
 		/// </summary>
 		/// <param name="ReportLibrary">The XmlDocument containing the report's data</param>
 		/// <param name="HtmlTemplate">Report HTML</param>
-		/// <param name="HighPriority">ArrayList of answer Id's</param>
-		/// <param name="MedPriority">ArrayList of answer Id's</param>
-		/// <param name="LowPriority">ArrayList of answer Id's</param>
+		/// <param name="HighPriority">ArrayList of subcategory Id's</param>
+		/// <param name="MedPriority">ArrayList of subcategory Id's</param>
+		/// <param name="LowPriority">ArrayList of subcategory Id's</param>
 		/// <param name="LanguageID">2 digit identifier for language to return data in</param>
 		/// <returns>Report HTML</returns>
 		public string AddPrioritizedTaskList(XmlDocument ReportLibrary, 
@@ -1261,8 +1261,8 @@ namespace MsatReportBuilder
 
 			// validate input
 			if (SearchText == "") return false;
-			// This also rejects a negative offset? No: only an offset at or past the end is
-			// rejected here. A negative offset makes IndexOf throw.
+			// Only an offset at or past the end is rejected here; a negative offset makes
+			// IndexOf throw.
 			if (SearchOffset >= SearchText.Length) return false;
 
 			// find the first occurance of the open marker
