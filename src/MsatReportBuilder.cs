@@ -354,7 +354,7 @@ namespace MsatReportBuilder
 			ArrayList arrayAnswers;
 
 			// row of html being built for replacing the table markup
-			string strCategoryResponseRows = "";
+			string strQuestionResponseRows = "";
 
 
 			// validate input
@@ -366,7 +366,7 @@ namespace MsatReportBuilder
 			// query parts
 			nodeListQuestion = ReportLibrary.SelectNodes(@"root/Question");
 
-			// need to append the markup into the strCategoryResponseRows string for
+			// need to append the markup into the strQuestionResponseRows string for
 			// each of the questions that need to be displayed
 			string strResponseRows;
 			foreach (XmlNode nodeQuestion in nodeListQuestion)
@@ -392,7 +392,7 @@ namespace MsatReportBuilder
 					// add it to the total
 					if (strResponseRows != "")
 					{
-						strCategoryResponseRows += strResponseRows;
+						strQuestionResponseRows += strResponseRows;
 					}
 				}
 				else
@@ -404,12 +404,12 @@ namespace MsatReportBuilder
 			} // for each question
 
 			// insert the new markup into the report template - replace the markup
-			if (strCategoryResponseRows != "")
+			if (strQuestionResponseRows != "")
 			{
 				// Every occurrence of the single marker gets the same combined rows for all
 				// questions. Questions come in the library's root/Question order, not the order of
 				// the result set.
-				HtmlTemplate = HtmlTemplate.Replace(sMarker, strCategoryResponseRows);
+				HtmlTemplate = HtmlTemplate.Replace(sMarker, strQuestionResponseRows);
 			}
 
 			return HtmlTemplate;
@@ -428,7 +428,7 @@ namespace MsatReportBuilder
 			ArrayList AnswerSet, string LanguageID)
 		{
 			// row of html table markup
-			string strCategoryRow = @"<tr style=""page-break-inside: avoid;""> " + 
+			string strQuestionRow = @"<tr style=""page-break-inside: avoid;""> " + 
 				@"<td class=""datacell"">" +
 				@"<!--Question-->" + 
 				@"</td> " + 
@@ -476,10 +476,10 @@ namespace MsatReportBuilder
 			}
 
 			// replace the mask values in html template with actual data to be returned
-			strCategoryRow = strCategoryRow.Replace(mQuestion, sQuestionText);
-			strCategoryRow = strCategoryRow.Replace(mAnswer, sAnswers);
+			strQuestionRow = strQuestionRow.Replace(mQuestion, sQuestionText);
+			strQuestionRow = strQuestionRow.Replace(mAnswer, sAnswers);
 
-			return strCategoryRow;
+			return strQuestionRow;
 		} // BuildQuestionResponseRow
 
 		#endregion
