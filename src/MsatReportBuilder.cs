@@ -169,7 +169,7 @@ namespace MsatReportBuilder
 
 			// variables to fill the row
 			string sAnswerMessageID = ""; // value of the true or false message field
-			string sAnswerMessageText = ""; // message text to replace mAnswerText
+			string sAnswerMessageText = ""; // message text to replace mAnswerFinding
 			string sAnswerRecommendationID = ""; // value of the true or false message field
 			string sAnswerRecommendationText = ""; // message text to replace mAnswerRecommendation
 
